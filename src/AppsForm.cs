@@ -308,14 +308,15 @@ namespace SystemInfoViewer
 
         private void Grid_CellFormatting(object sender, DataGridViewCellFormattingEventArgs e)
         {
-            // Formatting finds the source row by grid row index, so grid rows and _rows must stay
-            // in the same order and count; an index outside _rows leaves the default style.
+            // Formatting reads the source row from the grid row's Tag, set in RenderGrid, so the
+            // colours follow each row when a column header sorts the grid; an index outside _rows
+            // leaves the default style.
             if (_rows == null || e.RowIndex < 0 || e.RowIndex >= _rows.Count)
             {
                 return;
             }
 
-            LicenseRow row = _rows[e.RowIndex];
+            LicenseRow row = grid.Rows[e.RowIndex].Tag as LicenseRow;
             if (row == null)
             {
                 return;
@@ -596,14 +597,14 @@ namespace SystemInfoViewer
             for (int i = 0; i < _rows.Count; i++)
             {
                 LicenseRow row = _rows[i];
-                // A skipped null entry leaves the grid one row shorter than _rows, which shifts
-                // every later row against the index lookup in Grid_CellFormatting.
+                // A null entry is skipped; each grid row keeps its own source row in Tag, so
+                // Grid_CellFormatting never depends on the grid and _rows sharing an index.
                 if (row == null)
                 {
                     continue;
                 }
 
-                grid.Rows.Add(
+                int index = grid.Rows.Add(
                     row.Category,
                     string.IsNullOrEmpty(row.Name) ? "—" : row.Name,
                     string.IsNullOrEmpty(row.Version) ? "—" : row.Version,
@@ -611,6 +612,7 @@ namespace SystemInfoViewer
                     string.IsNullOrEmpty(row.KeyType) ? "—" : row.KeyType,
                     string.IsNullOrEmpty(row.Status) ? "—" : row.Status
                 );
+                grid.Rows[index].Tag = row;
             }
         }
 

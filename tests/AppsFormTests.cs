@@ -28,6 +28,12 @@ namespace SystemInfoViewer.Tests
                     "Corel | CorelDRAW Graphics Suite 2023 | 24.5.0.686 | — | Subscription / Perpetual | Check trong app (Help → About)",
                 }, TestMachine.Rows(form));
                 Assert.False(TestMachine.Field<Label>(form, "lblStatus").Visible);
+
+                // A header click sorts the rows; the colours must follow them (row 0 is then Adobe).
+                DataGridView grid = TestMachine.Field<DataGridView>(form, "grid");
+                grid.Sort(grid.Columns["Category"], System.ComponentModel.ListSortDirection.Ascending);
+                Assert.Equal(System.Drawing.Color.FromArgb(124, 77, 196), FormattedColor(form, 0, 0));
+                Assert.Equal(System.Drawing.Color.FromArgb(245, 124, 0), FormattedColor(form, 5, 0));
             }
         }
 
@@ -162,6 +168,15 @@ namespace SystemInfoViewer.Tests
         {
             TestMachine.Field<Button>(form, "btnRefresh").PerformClick();
             TestMachine.WaitForScan(form);
+        }
+
+        // The colour that the form's CellFormatting gives a cell.
+        private static System.Drawing.Color FormattedColor(AppsForm form, int columnIndex, int rowIndex)
+        {
+            DataGridViewCellFormattingEventArgs e = new DataGridViewCellFormattingEventArgs(columnIndex, rowIndex, null, typeof(string), new DataGridViewCellStyle());
+            typeof(AppsForm).GetMethod("Grid_CellFormatting", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                .Invoke(form, new object[] { TestMachine.Field<DataGridView>(form, "grid"), e });
+            return e.CellStyle.ForeColor;
         }
 
         // Right-clicks a row as the grid reports it, then clicks the context menu item.
