@@ -761,12 +761,12 @@ namespace SystemInfoViewer
             // --- Autodesk ---
             try
             {
-                List<InstalledApp> ads = _appsSvc.GetAutodeskProducts(allApps);
-                for (int i = 0; i < ads.Count; i++)
+                List<InstalledApp> autodesk = _appsSvc.GetAutodeskProducts(allApps);
+                for (int i = 0; i < autodesk.Count; i++)
                 {
                     // These families get no key lookup; every row is InstalledOnly with a note
                     // pointing to the vendor tool.
-                    result.Add(BuildRowFromInstalled("AutoCAD", ads[i], "Subscription / Standalone", ActivationState.InstalledOnly, "Check trong Autodesk License Manager"));
+                    result.Add(BuildRowFromInstalled("AutoCAD", autodesk[i], "Subscription / Standalone", ActivationState.InstalledOnly, "Check trong Autodesk License Manager"));
                 }
             }
             catch (Exception) { }
@@ -774,10 +774,10 @@ namespace SystemInfoViewer
             // --- Adobe ---
             try
             {
-                List<InstalledApp> ad = _appsSvc.GetAdobeProducts(allApps);
-                for (int i = 0; i < ad.Count; i++)
+                List<InstalledApp> adobe = _appsSvc.GetAdobeProducts(allApps);
+                for (int i = 0; i < adobe.Count; i++)
                 {
-                    result.Add(BuildRowFromInstalled("Adobe", ad[i], "Creative Cloud", ActivationState.InstalledOnly, "Check trong Adobe Creative Cloud"));
+                    result.Add(BuildRowFromInstalled("Adobe", adobe[i], "Creative Cloud", ActivationState.InstalledOnly, "Check trong Adobe Creative Cloud"));
                 }
             }
             catch (Exception) { }
