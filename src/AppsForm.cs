@@ -546,8 +546,7 @@ namespace SystemInfoViewer
         {
             // Runs off the UI thread, so this path must not touch any control; results reach the
             // grid only through e.Result.
-            List<LicenseRow> rows = BuildLicenseRows();
-            e.Result = rows;
+            e.Result = BuildLicenseRows();
         }
 
         /// <summary>
